@@ -552,6 +552,7 @@ namespace KNmRcpfsBD
 
             ServiceWrapper<IAppServerWcf> wrapper = new ServiceWrapper<IAppServerWcf>(valueA, valueB);
             com = wrapper.Channel;
+            ((IClientChannel)com).Faulted += OnChannelFaulted;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
