@@ -1,7 +1,8 @@
 // Stand-in for the application server, which is the product's whole back end and can't be had
 // here. It hosts IAppServerWcf over net.tcp as ServiceWrapper reaches it, one session per client,
 // and computes every answer from what the call brought. Under Mono an object-typed part can't
-// carry an object[], so those answers are written out as text.
+// carry an object[], so those answers are written out as text, and a fault's own message is sent
+// only with IncludeExceptionDetailInFaults.
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
