@@ -543,7 +543,7 @@ namespace KNmRcpfsBD
 
         /// <summary>
         /// Keeps both values so InicializaServer can rebuild the channel after a failure. Each call
-        /// replaces the channel without closing the old one.
+        /// aborts the old channel before replacing it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
@@ -551,6 +551,8 @@ namespace KNmRcpfsBD
             g_valueB = valueB;
 
             ServiceWrapper<IAppServerWcf> wrapper = new ServiceWrapper<IAppServerWcf>(valueA, valueB);
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = wrapper.Channel;
             ((IClientChannel)com).Faulted += OnChannelFaulted;
         }
