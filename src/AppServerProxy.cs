@@ -449,9 +449,7 @@ namespace KNmRcpfsBD
         {
             try
             {
-                object[] l_arr = (object[])pDataIN;
-                int a_resultado = com.GenerarRMT(((object[])l_arr));
-                return a_resultado;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException Fault)
             {
@@ -476,8 +474,7 @@ namespace KNmRcpfsBD
         {
             try
             {
-                object[] l_arr = (object[])pDataIN;
-                com.AsignaEmpresa(((object[])l_arr));
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException Fault)
             {
