@@ -26,8 +26,8 @@ namespace KNmRcpfsBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_service;
 
         public AppServerProxy()
         {
@@ -42,7 +42,7 @@ namespace KNmRcpfsBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_service);
             // The login data replayed here is whatever ProgramLogin last stored. If ProgramLogin
             // was never called, the value is null, and the cast inside ProgramLogin fails.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -544,8 +544,8 @@ namespace KNmRcpfsBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = valueA;
+            g_service = valueB;
 
             ServiceWrapper<IAppServerWcf> wrapper = new ServiceWrapper<IAppServerWcf>(valueA, valueB);
             if (com != null)
